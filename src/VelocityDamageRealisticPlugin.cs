@@ -99,6 +99,33 @@ namespace VelocityDamageRealistic
                     harmony.CreateClassProcessor(
                         typeof(CupidCharmScalingPatch)).Patch();
 
+                    harmony.CreateClassProcessor(
+                        typeof(FearDoEffectPatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(FearPingPatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(FearUpdatePatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(IceArrowAddPatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(PotionInitPatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(PotionDoEffectPatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(PotionPingPatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(PotionUpdatePatch)).Patch();
+
+                    harmony.CreateClassProcessor(
+                        typeof(StunEffectPatch)).Patch();
+
                     patchesInstalled = true;
 
                     Logger.LogInfo(
