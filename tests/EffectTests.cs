@@ -7,8 +7,50 @@ namespace Tests
     // On a costly unit (cost 4000) 0.576 of an effect gets through, on a cheap one (cost 200) 0.817.
     public class EffectTests : PluginTests
     {
-        private readonly Unit cheap = Host.Spawn(200, 600f);
-        private readonly Unit costly = Host.Spawn(4000);
+        // Kept apart from the frost weapon's frame, so the direct call counts as of no known source.
+        [Fact]
+        public void FrostbiteDosesAreCutByTheirSourceAndCapped()
+        {
+            TGCore.Library.Effect_Frostbite frostbite = Host.Attach<TGCore.Library.Effect_Frostbite>(costly);
+            frostbite.Data = costly.data;
+            frostbite.HealthMultiplier = 2f;
+            GameObject weapon = new GameObject("Frost sword");
+            weapon.AddComponent<TGCore.Library.MeleeWeaponFreeze>();
+            weapon.SendMessage("OnCollisionEnter", new Collision { rigidbody = Host.Body(costly) });
+            Assert.Equal(3.67f, frostbite.Amount, 2);
+
+            frostbite.Amount = 0f;
+            frostbite.Add(50f);
+            Assert.Equal(4.17f, frostbite.Amount, 2);
+
+            frostbite.Amount = 0f;
+            frostbite.Add(1000f);
+            Assert.Equal(45f, frostbite.Amount, 3);
+        }
+
+        [Fact]
+        public void CharmsOnACostlyUnitAreShortAndBlockedDuringImmunity()
+        {
+            ChangeTargetingType costlyCharm = Host.Attach<ChangeTargetingType>(costly);
+            ChangeTargetingType cheapCharm = Host.Attach<ChangeTargetingType>(Host.Spawn(500));
+            costlyCharm.stopAttacks = true;
+            costlyCharm.stopAttacksFor = 3f;
+            float start = Time.time;
+            costlyCharm.SetTargetFriendlyFor(4f);
+            cheapCharm.SetTargetFriendlyFor(4f);
+            Assert.Equal(0.192f, costlyCharm.friendlyUntil - start, 3);
+            Assert.Equal(0.144f, costlyCharm.stopAttacksFor, 3);
+            Assert.Equal(4f, cheapCharm.friendlyUntil - start, 3);
+
+            Time.time = start + 2f;
+            costlyCharm.SetTargetFriendlyFor(4f);
+            Assert.Equal(0.192f, costlyCharm.friendlyUntil - start, 3);
+
+            Time.time = start + 3f;
+            costlyCharm.SetTargetFriendlyFor(4f);
+            Assert.Equal(3.192f, costlyCharm.friendlyUntil - start, 3);
+            Assert.Equal(0.144f, costlyCharm.stopAttacksFor, 3);
+        }
 
         [Fact]
         public void FearRisesLessAndRunsOutFasterOnACostlyUnit()

@@ -28,10 +28,13 @@ namespace Tests
         }
     }
 
-    // Starts the plug-in with the mods loaded before each test and destroys it after.
+    // Starts the plug-in with the mods loaded before each test and destroys it after; a cheap and
+    // a costly unit to test on.
     public abstract class PluginTests : IDisposable
     {
         private readonly GameObject plugin = Host.StartPlugin(loadMods: true);
+        protected readonly Unit cheap = Host.Spawn(200, 600f);
+        protected readonly Unit costly = Host.Spawn(4000);
 
         public void Dispose()
         {

@@ -14,15 +14,16 @@ namespace Tests
             Assert.Null(AccessTools.TypeByName("TGCore.Library.Effect_Frostbite"));
             Unit cheap = Host.Spawn(200, 600f);
             Unit costly = Host.Spawn(4000);
+            float Hit() => Host.Damage(cheap, () => cheap.GetComponent<HealthHandler>().TakeDamage(100f, Vector3.zero, costly));
             GameObject plugin = Host.StartPlugin(loadMods: false);
             Host.Frame(plugin);
             Assert.False(Harmony.HasAnyPatches(Host.HarmonyId));
-            Assert.Equal(100f, Host.Damage(cheap, () => cheap.GetComponent<HealthHandler>().TakeDamage(100f, Vector3.zero, costly)), 2);
+            Assert.Equal(100f, Hit(), 2);
 
             System.Reflection.Assembly.Load("TGCore");
             Host.Frame(plugin);
             Assert.True(Harmony.HasAnyPatches(Host.HarmonyId));
-            Assert.Equal(241.28f, Host.Damage(cheap, () => cheap.GetComponent<HealthHandler>().TakeDamage(100f, Vector3.zero, costly)), 1);
+            Assert.Equal(241.28f, Hit(), 1);
             Assert.Null(AccessTools.TypeByName("HiddenUnits.ChickenSticks"));
 
             System.Reflection.Assembly.Load("HiddenUnits");
@@ -32,7 +33,7 @@ namespace Tests
 
             Object.Destroy(plugin);
             Assert.False(Harmony.HasAnyPatches(Host.HarmonyId));
-            Assert.Equal(100f, Host.Damage(cheap, () => cheap.GetComponent<HealthHandler>().TakeDamage(100f, Vector3.zero, costly)), 2);
+            Assert.Equal(100f, Hit(), 2);
         }
     }
 }
