@@ -22,7 +22,7 @@ for (int frame = 1; frame <= 5; frame++)
         Assembly.Load("TGCore");
     if (frame == 5)
         Assembly.Load("HiddenUnits");
-    Console.WriteLine("Frame " + frame + (frame < 3 ? ": waiting for TGCore" : ""));
+    Console.WriteLine("Frame " + frame + (frame < 3 ? ": TGCore not loaded yet" : frame < 5 ? ": TGCore loaded" : ": HiddenUnits loaded"));
     Time.time += Time.deltaTime;
     plugin.SendMessage("Update");
 }

@@ -47,11 +47,6 @@ namespace UnityEngine
             return instanceId;
         }
 
-        public override string ToString()
-        {
-            return name;
-        }
-
         public static void Destroy(Object target)
         {
             if (target == null)
