@@ -97,10 +97,11 @@ namespace Landfall.TABS
         public static void AddAxplosionForceWithMinWeight(Rigidbody rig, float force, Vector3 position, float radius, ForceMode forceMode, float minWeight)
         {
             Vector3 offset = rig.position - position;
-            if (offset.magnitude > radius)
+            float distance = offset.magnitude;
+            if (distance > radius)
                 return;
-            Vector3 direction = offset.magnitude > 0f ? offset.normalized : Vector3.up;
-            AddForceWithMinWeight(rig, direction * force * (1f - offset.magnitude / radius), forceMode, minWeight);
+            Vector3 direction = distance > 0f ? offset / distance : Vector3.up;
+            AddForceWithMinWeight(rig, direction * force * (1f - distance / radius), forceMode, minWeight);
         }
     }
 
