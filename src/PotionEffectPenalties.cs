@@ -3,8 +3,8 @@
  * PotionPenaltyStorage. Init's prefix stores the unit's MovementHandler and StandingHandler
  * together with their starting values. Init's postfix applies a movement and standing penalty
  * scaled by the remaining effect multiplier. The DoEffect and Ping patches scale back amount
- * increases. Update's postfix speeds up the effect's counter and, once done is true, restores the
- * stored handler values a single time.
+ * increases. Update's postfix speeds up the effect's counter and, once done is true, takes the
+ * effect's own penalty back off the handlers a single time, so an overlapping potion keeps its own.
  */
 using HarmonyLib;
 using Landfall.TABS;
@@ -22,7 +22,7 @@ namespace VelocityDamageRealistic
     //   3. Postfix a PotionEffect.DoEffect/Ping után: az amount változását
     //      a rezisztenciával skálázzuk.
     //   4. Postfix az Update() végén: a hatás idejét rövidítjük, és done == true után
-    //      visszatöltjük az eredeti multipliert/selfOffset-et.
+    //      a saját lassítását és offsetjét vesszük vissza a handlerekről.
     internal static class PotionPenaltyStorage
     {
         /// <summary>
@@ -38,8 +38,8 @@ namespace VelocityDamageRealistic
             public StandingHandler Stand;
             public float OriginalStandOffset;
             /// <summary>
-            /// Set after the restore in Update so that the original values are written back only
-            /// once, not on every frame after done.
+            /// Set after the restore in Update so that the penalty is taken back only once, not on
+            /// every frame after done.
             /// </summary>
             public bool Restored;
         }
@@ -177,7 +177,7 @@ namespace VelocityDamageRealistic
                 }
             }
 
-            // --- Restore own handler multiplier/offset once the effect is done ---
+            // --- Take this effect's penalty back off the handlers once it is done ---
             System.Reflection.FieldInfo doneField = EffectPatchHelper.GetField(typeof(PotionEffect), "done");
             if (doneField == null)
                 return;
@@ -197,11 +197,11 @@ namespace VelocityDamageRealistic
 
             if (state.Move != null)
             {
-                state.Move.multiplier = state.OriginalMoveMultiplier;
+                state.Move.multiplier /= EffectPatchHelper.GetFloat(__instance, "removedMove");
             }
             if (state.Stand != null)
             {
-                state.Stand.selfOffset = state.OriginalStandOffset;
+                state.Stand.selfOffset -= EffectPatchHelper.GetFloat(__instance, "removedStand");
             }
             state.Restored = true;
         }

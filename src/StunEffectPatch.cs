@@ -1,9 +1,9 @@
 /*
  * Shrinks a stun by the unit's remaining-effect multiplier without compounding across repeated
- * DoEffect calls on the same StunEffect. The postfix multiplies stunTime by a multiplier clamped
- * to 0.01–1 and records it per instance. The next prefix divides by that recorded value first. As
- * a result, stunTime holds the base value while DoEffect runs and the scaled value between calls.
- * For example, base 2 with multiplier 0.5 leaves 1 after every call, not 0.5 and then 0.25.
+ * DoEffect calls on the same StunEffect. The prefix divides stunTime by the multiplier recorded at
+ * the last call, then multiplies it by a multiplier clamped to 0.01–1, which the postfix records
+ * per instance. As a result, stunTime holds the scaled value while DoEffect runs and between calls.
+ * For example, base 2 with multiplier 0.5 gives 1 on every call, not 0.5 and then 0.25.
  */
 using HarmonyLib;
 using Landfall.TABS;
@@ -49,13 +49,16 @@ namespace VelocityDamageRealistic
                     __instance,
                     _ => new AppliedResistanceState());
 
-            __state = state.Multiplier;
-
             // A stored 1 means nothing was reduced, so there is nothing to undo.
-            if (__state > 0f && __state < 1f)
+            if (state.Multiplier > 0f && state.Multiplier < 1f)
             {
-                __instance.stunTime /= __state;
+                __instance.stunTime /= state.Multiplier;
             }
+
+            __state =
+                Mathf.Clamp(EffectResistanceProfile.GetRemainingEffectMultiplier(unit), 0.01f, 1f);
+
+            __instance.stunTime *= __state;
         }
 
         [HarmonyPostfix]
@@ -74,19 +77,12 @@ namespace VelocityDamageRealistic
                 return;
             }
 
-            float multiplier =
-                EffectResistanceProfile.GetRemainingEffectMultiplier(unit);
-
-            multiplier = Mathf.Clamp(multiplier, 0.01f, 1f);
-
-            __instance.stunTime *= multiplier;
-
             AppliedResistanceState state =
                 States.GetValue(
                     __instance,
                     _ => new AppliedResistanceState());
 
-            state.Multiplier = multiplier;
+            state.Multiplier = __state;
         }
     }
 }

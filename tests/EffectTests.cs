@@ -101,6 +101,21 @@ namespace Tests
             move.multiplier = 0.5f;
             Host.Frame(potion.gameObject, 1f);
             Assert.Equal(0.5f, move.multiplier);
+
+            // Two overlapping potions: each gives back only its own penalty.
+            move.multiplier = 1f;
+            PotionEffect first = Host.Attach<PotionEffect>(costly);
+            PotionEffect second = Host.Attach<PotionEffect>(costly);
+            first.Init();
+            second.Init();
+            for (int frame = 0; frame < 7; frame++)
+                Host.Frame(first.gameObject, 1f);
+            Assert.Equal(0.9424f, move.multiplier, 4);
+            Assert.Equal(0.0144f, stand.selfOffset, 4);
+            for (int frame = 0; frame < 7; frame++)
+                Host.Frame(second.gameObject, 1f);
+            Assert.Equal(1f, move.multiplier, 4);
+            Assert.Equal(0f, stand.selfOffset, 4);
         }
 
         [Fact]
@@ -108,8 +123,9 @@ namespace Tests
         {
             StunEffect stun = Host.Attach<StunEffect>(costly);
             stun.DoEffect();
-            Assert.Equal(1.151f, stun.stunTime, 3);
+            Assert.Equal(1.151f, Host.Read(stun, "stunnedUntil") - Time.time, 3);
             stun.DoEffect();
+            Assert.Equal(1.151f, Host.Read(stun, "stunnedUntil") - Time.time, 3);
             Assert.Equal(1.151f, stun.stunTime, 3);
         }
     }

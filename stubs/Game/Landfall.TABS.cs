@@ -280,12 +280,12 @@ namespace Landfall.TABS
     public class StunEffect : MonoBehaviour
     {
         public float stunTime = 2f;
-        // The stun lasts stunTime from here.
-        private float stunnedSince;
+        private float stunnedUntil;
 
+        // Stuns the unit for stunTime from now.
         public void DoEffect()
         {
-            stunnedSince = Time.time;
+            stunnedUntil = Time.time + stunTime;
         }
     }
 
