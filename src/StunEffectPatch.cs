@@ -55,8 +55,7 @@ namespace VelocityDamageRealistic
                 __instance.stunTime /= state.Multiplier;
             }
 
-            __state =
-                Mathf.Clamp(EffectResistanceProfile.GetRemainingEffectMultiplier(unit), 0.01f, 1f);
+            __state = EffectPatchHelper.GetMultiplier(unit);
 
             __instance.stunTime *= __state;
         }
