@@ -51,10 +51,10 @@ namespace VelocityDamageRealistic
                 Unit unit = __instance.transform.root.GetComponent<Unit>();
                 if (unit == null || unit.unitBlueprint == null) return true;
 
-                float resScore = (float)unit.unitBlueprint.GetUnitCost(true);
+                float unitCost = (float)unit.unitBlueprint.GetUnitCost(true);
 
                 // Units at or below 500 pass through untouched, and no state is created for them.
-                if (resScore <= 500f) return true;
+                if (unitCost <= 500f) return true;
 
                 var state = _states.GetValue(__instance, _ => new State());
                 float currentTime = Time.time;
@@ -62,12 +62,12 @@ namespace VelocityDamageRealistic
                 // 1. CHẶN MIỄN NHIỄM DÍNH CUPID KHI ĐANG HỒI SỨC
                 if (currentTime < state.ImmunityEndTime)
                 {
-                    if (DebugMode) Debug.Log($"[VDR][CHARM] {unit.name}(G:{resScore:F0}) đang MIỄN NHIỄM. Đã chặn Charm!");
+                    if (DebugMode) Debug.Log($"[VDR][CHARM] {unit.name}(G:{unitCost:F0}) đang MIỄN NHIỄM. Đã chặn Charm!");
                     return false;
                 }
 
                 // 2. BIẾN ĐỔI TỐC ĐỘ HỒI SỨC SIÊU HARD (CUBIC COUPLING)
-                float lerpFactor = Mathf.InverseLerp(500f, 6000f, resScore);
+                float lerpFactor = Mathf.InverseLerp(500f, 6000f, unitCost);
                 
                 // Dùng mũ 3 tạo ra đường cong cực dốc.
                 float cupidTimeMult = Mathf.Pow(1f - lerpFactor, 3f);
@@ -111,7 +111,7 @@ namespace VelocityDamageRealistic
 
                 if (DebugMode)
                 {
-                    Debug.Log($"[VDR][CHARM] {unit.name}(G:{resScore:F0}) | " +
+                    Debug.Log($"[VDR][CHARM] {unit.name}(G:{unitCost:F0}) | " +
                               $"Bị mê hoặc: {f:F2}s | Hồi phục: {hardImmunityTime:F2}s | " +
                               $"Tổng miễn nhiễm: {f + hardImmunityTime:F2}s");
                 }

@@ -84,7 +84,7 @@ namespace VelocityDamageRealistic
                     // the unit-to-unit path instead of this one.
                     float maxHealth = dataHandler != null ? dataHandler.maxHealth : 0f;
 
-                    float burnVirtual;
+                    float virtualCost;
                     float finalMultiplier;
 
                     if (initialDamage < BurnDamageThreshold)
@@ -95,15 +95,15 @@ namespace VelocityDamageRealistic
                         // but this path only sees amounts below 150, so the virtual cost tops out
                         // near 2482. For example, 50 damage gives about 804.
                         float t = Mathf.Clamp01((initialDamage - 20f) / 280f);
-                        burnVirtual = Mathf.Lerp(300f, 5000f, t);
-                        if (burnVirtual <= 0f || targetCost <= 0f) return true;
+                        virtualCost = Mathf.Lerp(300f, 5000f, t);
+                        if (virtualCost <= 0f || targetCost <= 0f) return true;
 
                         // Health above 1700 raises the factor; for example, 3400 max health gives
                         // 2^0.65, about 1.57.
                         if (maxHealth > 0f && !float.IsNaN(maxHealth) && !float.IsInfinity(maxHealth))
                             hpFactor = Mathf.Pow(maxHealth / BurnRefHP, BurnHPExponent);
 
-                        float priceFactor = Mathf.Pow(burnVirtual / targetCost, UnownedPriceExponent);
+                        float priceFactor = Mathf.Pow(virtualCost / targetCost, UnownedPriceExponent);
                         // Continuing the example, 804 against a defender costing 400 gives
                         // 2.01^0.7, about 1.63, which is then multiplied by the health factor and
                         // capped at 2.5 before durability is applied.
@@ -119,25 +119,25 @@ namespace VelocityDamageRealistic
                         // Amounts from 150 to 500 map onto virtual costs from 600 to 1200, so 325
                         // damage gives 900. These costs stay below 6000, so PriceScaling adds no
                         // high-tier bonus here.
-                        burnVirtual = Mathf.Lerp(ExplosionVirtualCostMin, ExplosionVirtualCostMax, t);
-                        if (burnVirtual <= 0f || targetCost <= 0f) return true;
+                        virtualCost = Mathf.Lerp(ExplosionVirtualCostMin, ExplosionVirtualCostMax, t);
+                        if (virtualCost <= 0f || targetCost <= 0f) return true;
 
-                        float explosionFactor = PriceScaling.Multiplier(burnVirtual, targetCost, 0f);
+                        float explosionFactor = PriceScaling.Multiplier(virtualCost, targetCost, 0f);
                         finalMultiplier = Mathf.Min(explosionFactor, MaxExplosionMultiplier);
 
                         // Dùng Durability thống nhất
                         finalMultiplier *= Durability.Factor(defenderUnit, targetCost, dataHandler, UnownedPriceExponent);
                     }
 
-                    float explosiveDamage = initialDamage * finalMultiplier;
-                    if (float.IsNaN(explosiveDamage) || float.IsInfinity(explosiveDamage) || explosiveDamage < 0f) return true;
+                    float environmentalDamage = initialDamage * finalMultiplier;
+                    if (float.IsNaN(environmentalDamage) || float.IsInfinity(environmentalDamage) || environmentalDamage < 0f) return true;
 
-                    damage = explosiveDamage;
+                    damage = environmentalDamage;
 
                     if (DebugMode)
                     {
                         string branch = initialDamage < BurnDamageThreshold ? "BURN" : "EXPLOSION";
-                        Debug.Log($"[VDR 6.7][{branch}] {defenderUnit.name}(Cost:{targetCost:F0}, HP:{maxHealth:F0}) | Virtual:{burnVirtual:F0} | Final x{finalMultiplier:F3} | Type:{damageType} | Final:{damage:F1}");
+                        Debug.Log($"[VDR 6.7][{branch}] {defenderUnit.name}(Cost:{targetCost:F0}, HP:{maxHealth:F0}) | Virtual:{virtualCost:F0} | Final x{finalMultiplier:F3} | Type:{damageType} | Final:{damage:F1}");
                     }
                     return true;
                 }

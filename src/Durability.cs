@@ -41,16 +41,16 @@ namespace VelocityDamageRealistic
         {
             string reason;
             float hp = 0f;
-            float m = Compute(victim, victimCost, data, exponent, out reason, out hp);
+            float factor = Compute(victim, victimCost, data, exponent, out reason, out hp);
             // HashSet.Add returns false for an ID already present, so each unit is logged only
             // once.
             if (victim != null && logged.Count < 400 && logged.Add(victim.GetInstanceID()))
             {
                 UnityEngine.Debug.Log("[VDR][DUR] " + victim.name
                     + " cost=" + victimCost.ToString("F0") + " hp=" + hp.ToString("F0")
-                    + " isRider=" + victim.IsRider + " factor=" + m.ToString("F3") + " (" + reason + ")");
+                    + " isRider=" + victim.IsRider + " factor=" + factor.ToString("F3") + " (" + reason + ")");
             }
-            return m;
+            return factor;
         }
 
         private static float Compute(Unit victim, float cost, DataHandler data, float exponent, out string reason, out float hp)
@@ -83,8 +83,8 @@ namespace VelocityDamageRealistic
 
             // The health budget is half a health point per unit of cost, so a 6000-cost unit is
             // expected to have 3000 health.
-            float dpg = HPPerGold * cost;
-            if (dpg <= 0f)
+            float healthBudget = HPPerGold * cost;
+            if (healthBudget <= 0f)
             {
                 reason = "bad cost";
                 return 1f;
@@ -92,7 +92,7 @@ namespace VelocityDamageRealistic
 
             // Example: cost 6000 with 1500 health gives a ratio of 0.5; with 3000 or more health
             // the ratio reaches 1 and the factor stays 1.
-            float ratio = hp / dpg;
+            float ratio = hp / healthBudget;
             if (ratio >= 1f)
             {
                 reason = "hp ok";
@@ -106,9 +106,9 @@ namespace VelocityDamageRealistic
             float smoothT = t * t * (3f - 2f * t);
             // Example with ratio 0.5: at cost 6000 the power is 0.7 and the result is about 0.616;
             // at cost 3750 the power is 0.35 and the result is about 0.785.
-            float robbant = Mathf.Pow(ratio, exponent * smoothT);
+            float poweredRatio = Mathf.Pow(ratio, exponent * smoothT);
 
-            if (float.IsNaN(robbant) || float.IsInfinity(robbant))
+            if (float.IsNaN(poweredRatio) || float.IsInfinity(poweredRatio))
             {
                 reason = "nan";
                 return 1f;
@@ -116,7 +116,7 @@ namespace VelocityDamageRealistic
 
             reason = "applied";
             // The result is never below 0.25, however low the health ratio is.
-            return Mathf.Max(MinFactor, robbant);
+            return Mathf.Max(MinFactor, poweredRatio);
         }
     }
 }

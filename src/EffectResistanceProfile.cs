@@ -23,10 +23,10 @@ namespace VelocityDamageRealistic
         // -> effekteknél egységes minőség-szorzó jön ki.
         public static float GetResistance(Unit unit)
         {
-            float qualityPull = UnitResistanceCalculator.GetUnitCostScore(unit);
+            float costScore = UnitResistanceCalculator.GetUnitCostScore(unit);
             // The concave curve makes low scores count more. Example: a score of 0.5 gives 1 -
             // 0.5^0.7 ≈ 0.384.
-            float bazisResistance = 1 - Mathf.Pow(1 - Mathf.Clamp01(qualityPull), CostExponent);
+            float baseResistance = 1 - Mathf.Pow(1 - Mathf.Clamp01(costScore), CostExponent);
 
             float maxHp = 0f;
             if (unit != null && unit.data != null)
@@ -38,7 +38,7 @@ namespace VelocityDamageRealistic
 
             // Example: base 0.384 with hpFactor 1 gives 0.05 + 0.75 * 0.384 ≈ 0.338, and the
             // remaining multiplier is then about 0.662.
-            float resistance = MinResistance + (MaxResistance - MinResistance) * bazisResistance * hpFactor;
+            float resistance = MinResistance + (MaxResistance - MinResistance) * baseResistance * hpFactor;
             return Mathf.Clamp(resistance, MinResistance, MaxResistance);
         }
 

@@ -64,7 +64,7 @@ namespace VelocityDamageRealistic
                 return;
 
             // Forrás + költség + HP alapú dinamikus csökkentő szorzó
-            float originalCtx = a;
+            float originalDose = a;
 
             string stackTrace = Environment.StackTrace;
             FrostbiteSource source = FrostbiteSourceDetector.Detect(stackTrace);
@@ -93,14 +93,14 @@ namespace VelocityDamageRealistic
             }
 
             // Even with no cost or health penalty, every dose is cut to 85%.
-            float catchPenalty = BaselinePenalty * costPenalty * hpPenalty;
+            float combinedPenalty = BaselinePenalty * costPenalty * hpPenalty;
 
             // Az EffectResistanceProfile rezisztenciája skálázza a dózist (ugyanaz a
             // bázis, mint a Fear/Potion/IceArrow — egységes minőség-szorzó)...
             float resistance = EffectResistanceProfile.GetResistance(unit);
             // Example: a dose of 100 from a melee weapon on a unit with resistance 0.3, cost at
             // most 500 and health at most 2000 gives 100 * 0.7 * 0.22 * 0.85 ≈ 13.1.
-            float dose = originalCtx * (1f - resistance) * sourceMultiplier * catchPenalty;
+            float dose = originalDose * (1f - resistance) * sourceMultiplier * combinedPenalty;
 
             // ...skill-forrásnál pluszban a skill-szorzó is (*0.08),
             // a felső korlát rögzített érték.

@@ -11,7 +11,7 @@ namespace VelocityDamageRealistic
     {
         public const float Sensitivity = 0.6f;
         public const float MaxFactor = 2.5f;
-        private static readonly float L = Mathf.Log(MaxFactor);
+        private static readonly float LogMaxFactor = Mathf.Log(MaxFactor);
 
         public const float HighTierStart = 6000f;
         public const float HighTierFull = 7000f;
@@ -25,7 +25,7 @@ namespace VelocityDamageRealistic
             // The log ratio passes through tanh, which keeps this factor between 1/2.5 and 2.5.
             // For example, costs of 1000 against 250 give a scaled log ratio of about 0.83 and a
             // factor of about 1.93.
-            float factor = Mathf.Exp(L * (float)Math.Tanh(logRatio / L));
+            float factor = Mathf.Exp(LogMaxFactor * (float)Math.Tanh(logRatio / LogMaxFactor));
             factor *= HighTier(attackerCost, baseDamage);
             return float.IsNaN(factor) || float.IsInfinity(factor) || factor <= 0f ? 1f : factor;
         }

@@ -68,11 +68,11 @@ namespace VelocityDamageRealistic
 
             // Meets the lower branch at 0.7 when cost is exactly 6000. Far above 6000 the float
             // result rounds to exactly 1.
-            float writtenScore =
+            float highCostScore =
                 ThresholdResistance +
                 RemainingResistance * approachProgress;
 
-            return Mathf.Clamp01(writtenScore);
+            return Mathf.Clamp01(highCostScore);
         }
 
         public static float GetUnitCostScore(Unit unit)
