@@ -51,7 +51,7 @@ namespace VelocityDamageRealistic
                 Unit unit = __instance.transform.root.GetComponent<Unit>();
                 if (unit == null || unit.unitBlueprint == null) return true;
 
-                float unitCost = (float)unit.unitBlueprint.GetUnitCost(true);
+                float unitCost = unit.unitBlueprint.GetUnitCost(true);
 
                 // Units at or below 500 pass through untouched, and no state is created for them.
                 if (unitCost <= 500f) return true;

@@ -193,7 +193,7 @@ namespace VelocityDamageRealistic
                 // An exception from the cost lookup is caught below and counts as having no cost.
                 uint rawCost = unit.unitBlueprint.GetUnitCost(true);
                 if (rawCost == 0) return false;
-                cost = (float)rawCost;
+                cost = rawCost;
                 return true;
             }
             catch { return false; }

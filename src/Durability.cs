@@ -40,7 +40,7 @@ namespace VelocityDamageRealistic
         public static float Factor(Unit victim, float victimCost, DataHandler data, float exponent = Exponent)
         {
             string reason;
-            float hp = 0f;
+            float hp;
             float factor = Compute(victim, victimCost, data, exponent, out reason, out hp);
             // HashSet.Add returns false for an ID already present, so each unit is logged only
             // once.

@@ -23,11 +23,11 @@ namespace VelocityDamageRealistic
         private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
         {
             MethodInfo outwardMethod = AccessTools.Method(typeof(ExplosionResistanceHelpers),
-                "AddExplosionForce", null, null);
+                "AddExplosionForce");
             MethodInfo forwardMethod = AccessTools.Method(typeof(ExplosionResistanceHelpers),
-                "AddForwardForce", null, null);
+                "AddForwardForce");
             MethodInfo velocityMethod = AccessTools.Method(typeof(ExplosionResistanceHelpers),
-                "SetExplosionVelocity", null, null);
+                "SetExplosionVelocity");
 
             // Only the call operands are swapped; every instruction is still yielded, so labels
             // and branch targets stay where they were.

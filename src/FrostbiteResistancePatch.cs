@@ -122,7 +122,7 @@ namespace VelocityDamageRealistic
             try
             {
                 // isAlive paraméter: UnitBlueprint.GetUnitCost(bool)
-                return (float)unit.unitBlueprint.GetUnitCost(true);
+                return unit.unitBlueprint.GetUnitCost(true);
             }
             catch
             {

@@ -51,7 +51,7 @@ namespace VelocityDamageRealistic
             // is.
             if (rig == null || __state <= 0.0f) {
                 return;
-            };
+            }
 
             // Example: a score of 1 multiplies the velocity by 1 / 0.7 ≈ 1.43, and a score of 0.5
             // by 0.85 / 0.7 ≈ 1.21; Lerp clamps the score to 0..1.

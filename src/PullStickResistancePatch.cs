@@ -25,9 +25,9 @@ namespace VelocityDamageRealistic
             // lists must match the stack built here: the original arguments plus a trailing
             // PullStick.
             MethodInfo forceMethod = AccessTools.Method(typeof(PullStickResistanceHelpers),
-                "AddPullForce", null, null);
+                "AddPullForce");
             MethodInfo velocityMethod = AccessTools.Method(typeof(PullStickResistanceHelpers),
-                "SetPullVelocity", null, null);
+                "SetPullVelocity");
 
             foreach (CodeInstruction instruction in instructions)
             {
