@@ -30,7 +30,7 @@ namespace VelocityDamageRealistic
         private const float ExplosionVirtualCostMin = 600f;
         private const float ExplosionVirtualCostMax = 1200f;
         private const float MaxExplosionMultiplier = 1.5f;
-        private const bool EnableSpecialBuffs = false; // GIẢI PHÁP 2: Tắt hoàn toàn trừ khi có lý do test chiến thuật đặc biệt
+        private const bool EnableSpecialBuffs = false; // Tắt hoàn toàn trừ khi có lý do test chiến thuật đặc biệt
 
         private static readonly Dictionary<string, float> SpecialUnitBuffs = new Dictionary<string, float>
         {
@@ -59,7 +59,7 @@ namespace VelocityDamageRealistic
                 if (__instance == null || damage <= 0f) return true;
                 if (float.IsNaN(damage) || float.IsInfinity(damage)) return true;
 
-                // GIẢI PHÁP 1 - BẢN VÁ CỐT LÕI: Trả lại quyền trừ máu cho Engine.
+                // Trả lại quyền trừ máu cho Engine.
                 // Nếu đây là đợt trừ máu do DoT, ta TUYỆT ĐỐI KHÔNG can thiệp (không đổi dmg).
                 // Cho phép Engine tự tính toán và trừ máu qua luồng gốc.
                 if (DoTExecutionContextPatch.IsProcessingDoT)

@@ -82,13 +82,13 @@ namespace VelocityDamageRealistic
                 // Example: cost 3250 gives t = 2750 / 5500 = 0.5 and a cost penalty of 0.75; the
                 // penalty never drops below 0.5.
                 float t = Mathf.Clamp01((cost - CostStart) / (CostMax - CostStart));
-                costPenalty = Mathf.Lerp(1f, 0.5f, t);
+                costPenalty = Mathf.Lerp(1f, MinCostPenalty, t);
             }
 
             float hpPenalty = 1f;
             if (maxHealth > HpStart)
             {
-                float t = Mathf.Clamp01((maxHealth - HpStart) / (CostMax));
+                float t = Mathf.Clamp01((maxHealth - HpStart) / (HpMax - HpStart));
                 hpPenalty = Mathf.Lerp(1f, MinHpPenalty, t);
             }
 

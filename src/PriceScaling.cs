@@ -34,7 +34,7 @@ namespace VelocityDamageRealistic
         {
             // The bonus ramps up from cost 6000 to 7000 along a smoothstep curve. At 6500 it is
             // 1.25, and a base damage of one tenth of the cost halves the bonus, giving 1.125.
-            float t = Mathf.Clamp01((cost - HighTierStart) / 1000f);
+            float t = Mathf.Clamp01((cost - HighTierStart) / (HighTierFull - HighTierStart));
             float smooth = t * t * (3f - 2f * t);
             if (smooth <= 0f) return 1f;
             float damageWeight = 1f;

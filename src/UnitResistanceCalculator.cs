@@ -46,7 +46,7 @@ namespace VelocityDamageRealistic
                 // 成本相对 MinCost 的对数比例也影响降抗，降低固定门槛的影响
                 float ratio =
                     Mathf.Log(cost / MinCost) /
-                    Mathf.Log(200f);
+                    Mathf.Log(MaxCost / MinCost);
 
                 // Both parts are 0 at cost 30 and 1 at cost 6000, because 6000/30 is 200. At cost
                 // 600 they give about 0.49 and 0.57, which mix to 0.52 and scale to a score near
